@@ -1,0 +1,9 @@
+namespace CyvaRex.Data
+{
+    public enum ConditionCheck
+    {
+        Greater,
+        Less,
+        Equivalent,
+    }
+}
