@@ -7,6 +7,7 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
 namespace CyvaRex.Data.Format
@@ -179,9 +180,10 @@ namespace CyvaRex.Data.Format
                         },
                         Scaled = new AnalogSensorSet()
                     };
-                    // Seed the running sum with the first Window samples of the test range,
-                    // centred on StartDataPoint + Window / 2.
-                    for (int i = Parameters.StartDataPoint; i < Parameters.StartDataPoint + Window; i++)
+                    // Seed the running sum with the first Window - 1 samples of the test range; the
+                    // first step adds the last sample of the window centred on StartDataPoint +
+                    // Window / 2.
+                    for (int i = Parameters.StartDataPoint; i < Parameters.StartDataPoint + Window - 1; i++)
                     {
                         CurrentSet.Scaled.TangentionalLoad += Data[(i)].Scaled.TangentionalLoad;
                         CurrentSet.Scaled.NormalLoad += Data[(i)].Scaled.NormalLoad;
@@ -191,12 +193,22 @@ namespace CyvaRex.Data.Format
                         CurrentSet.Raw.Virtual.Contrast += Data[(i)].Raw.Virtual.Contrast;
                     }
 
+                    // The sums slide over the samples as they stood before this smoothing.
+                    List<SensorSet> Original = CopyData(Data);
+
                     // Samples within Window / 2 of either end of the test range keep their values.
-                    // Each step writes the current average into sample i. It then slides the sum
-                    // by adding the sample Window / 2 ahead and dropping the one Window / 2
-                    // behind, so Data is changed in place.
+                    // Each step adds the sample entering at i + Window / 2, writes the mean of the
+                    // Window samples centred on i into sample i, and drops the sample leaving at
+                    // i - Window / 2, so Data is changed in place.
                     for (int i = Parameters.StartDataPoint + (Window / 2); i < Parameters.StartDataPoint + Parameters.DataPoints - (Window / 2); i++)
                     {
+                        CurrentSet.Scaled.TangentionalLoad += Original[(i + (Window / 2))].Scaled.TangentionalLoad;
+                        CurrentSet.Scaled.NormalLoad += Original[(i + (Window / 2))].Scaled.NormalLoad;
+                        CurrentSet.Scaled.Depth += Original[(i + (Window / 2))].Scaled.Depth;
+                        CurrentSet.Scaled.LateralPosition += Original[(i + (Window / 2))].Scaled.LateralPosition;
+                        CurrentSet.Raw.Virtual.SCoF += Original[(i + (Window / 2))].Raw.Virtual.SCoF;
+                        CurrentSet.Raw.Virtual.Contrast += Original[(i + (Window / 2))].Raw.Virtual.Contrast;
+
                         Data[(i)].Scaled.TangentionalLoad = CurrentSet.Scaled.TangentionalLoad / Window;
                         Data[(i)].Scaled.NormalLoad = CurrentSet.Scaled.NormalLoad / Window;
                         Data[(i)].Scaled.Depth = CurrentSet.Scaled.Depth / Window;
@@ -204,17 +216,29 @@ namespace CyvaRex.Data.Format
                         Data[(i)].Raw.Virtual.SCoF = CurrentSet.Raw.Virtual.SCoF / Window;
                         Data[(i)].Raw.Virtual.Contrast = CurrentSet.Raw.Virtual.Contrast / Window;
 
-                        CurrentSet.Scaled.TangentionalLoad += Data[(i + (Window / 2))].Scaled.TangentionalLoad - Data[(i - (Window / 2))].Scaled.TangentionalLoad;
-                        CurrentSet.Scaled.NormalLoad += Data[(i + (Window / 2))].Scaled.NormalLoad - Data[(i - (Window / 2))].Scaled.NormalLoad;
-                        CurrentSet.Scaled.Depth += Data[(i + (Window / 2))].Scaled.Depth - Data[(i - (Window / 2))].Scaled.Depth;
-                        CurrentSet.Scaled.LateralPosition += Data[(i + (Window / 2))].Scaled.LateralPosition - Data[(i - (Window / 2))].Scaled.LateralPosition;
-                        CurrentSet.Raw.Virtual.SCoF += Data[(i + (Window / 2))].Raw.Virtual.SCoF - Data[(i - (Window / 2))].Raw.Virtual.SCoF;
-                        CurrentSet.Raw.Virtual.Contrast += Data[(i + (Window / 2))].Raw.Virtual.Contrast - Data[(i - (Window / 2))].Raw.Virtual.Contrast;
+                        CurrentSet.Scaled.TangentionalLoad -= Original[(i - (Window / 2))].Scaled.TangentionalLoad;
+                        CurrentSet.Scaled.NormalLoad -= Original[(i - (Window / 2))].Scaled.NormalLoad;
+                        CurrentSet.Scaled.Depth -= Original[(i - (Window / 2))].Scaled.Depth;
+                        CurrentSet.Scaled.LateralPosition -= Original[(i - (Window / 2))].Scaled.LateralPosition;
+                        CurrentSet.Raw.Virtual.SCoF -= Original[(i - (Window / 2))].Raw.Virtual.SCoF;
+                        CurrentSet.Raw.Virtual.Contrast -= Original[(i - (Window / 2))].Raw.Virtual.Contrast;
                     }
                     break;
-                // Exponential and any other operation leave the samples untouched.
                 case DataSmoothing.Exponential:
+                    // From the second sample of the test range on, each sample becomes Smoothing[0]
+                    // times its value plus (1 - Smoothing[0]) times the smoothed sample before it.
+                    double Factor = Smoothing[0];
+                    for (int i = Parameters.StartDataPoint + 1; i < Parameters.StartDataPoint + Parameters.DataPoints; i++)
+                    {
+                        Data[(i)].Scaled.TangentionalLoad = Factor * Data[(i)].Scaled.TangentionalLoad + (1 - Factor) * Data[(i - 1)].Scaled.TangentionalLoad;
+                        Data[(i)].Scaled.NormalLoad = Factor * Data[(i)].Scaled.NormalLoad + (1 - Factor) * Data[(i - 1)].Scaled.NormalLoad;
+                        Data[(i)].Scaled.Depth = Factor * Data[(i)].Scaled.Depth + (1 - Factor) * Data[(i - 1)].Scaled.Depth;
+                        Data[(i)].Scaled.LateralPosition = Factor * Data[(i)].Scaled.LateralPosition + (1 - Factor) * Data[(i - 1)].Scaled.LateralPosition;
+                        Data[(i)].Raw.Virtual.SCoF = Factor * Data[(i)].Raw.Virtual.SCoF + (1 - Factor) * Data[(i - 1)].Raw.Virtual.SCoF;
+                        Data[(i)].Raw.Virtual.Contrast = Factor * Data[(i)].Raw.Virtual.Contrast + (1 - Factor) * Data[(i - 1)].Raw.Virtual.Contrast;
+                    }
                     break;
+                // Any other operation leaves the samples untouched.
                 default:
                     break;
             }
@@ -224,6 +248,20 @@ namespace CyvaRex.Data.Format
 
 
         public virtual void RestoreData() { }
+
+        /// <summary>
+        /// A deep copy of the samples, made through BinaryFormatter.
+        /// </summary>
+        protected static List<SensorSet> CopyData(List<SensorSet> Samples)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, Samples);
+                stream.Position = 0;
+                return (List<SensorSet>)formatter.Deserialize(stream);
+            }
+        }
 
         public virtual bool CheckFormat(string Filename)
         { return false; }
@@ -253,17 +291,25 @@ namespace CyvaRex.Data.Format
                 {
                     string TempString = String.Join(",", Set.Raw.Analog.GetValues());
                     ListOfLines.Clear();
-                    ListOfLines.Add(Data[0].Raw.Analog != null ? String.Join(",", Set.Raw.Analog.GetValues()) : null);
-                    ListOfLines.Add(Data[0].Raw.Virtual != null ? String.Join(",", Set.Raw.Virtual.GetValues()) : null);
-                    ListOfLines.Add(Data[0].Raw.Digital != null ? String.Join(",", Set.Raw.Digital.GetValues()) : null);
+                    ListOfLines.Add(Data[0].Raw.Analog != null ? CsvJoin(Set.Raw.Analog.GetValues()) : null);
+                    ListOfLines.Add(Data[0].Raw.Virtual != null ? CsvJoin(Set.Raw.Virtual.GetValues()) : null);
+                    ListOfLines.Add(Data[0].Raw.Digital != null ? CsvJoin(Set.Raw.Digital.GetValues()) : null);
 
-                    ListOfLines.Add(Data[0].Tared != null ? String.Join(",", Set.Tared.GetValues()) : null);
-                    ListOfLines.Add(Data[0].Scaled != null ? String.Join(",", Set.Scaled.GetValues()) : null);
+                    ListOfLines.Add(Data[0].Tared != null ? CsvJoin(Set.Tared.GetValues()) : null);
+                    ListOfLines.Add(Data[0].Scaled != null ? CsvJoin(Set.Scaled.GetValues()) : null);
                     ListOfLines.RemoveAll((item) => item == null);
 
                     Writer.WriteLine(String.Join(",", ListOfLines));
                 }
             }
+        }
+
+        /// <summary>
+        /// Joins values with commas, quoting a value that holds a comma or a quote, as CSV does.
+        /// </summary>
+        static string CsvJoin(string[] Values)
+        {
+            return String.Join(",", Values.Select(v => (v.Contains(",") || v.Contains("\"")) ? "\"" + v.Replace("\"", "\"\"") + "\"" : v));
         }
 
         public virtual void Deserialize(string Filename) { }

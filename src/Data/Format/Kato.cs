@@ -40,7 +40,7 @@ namespace CyvaRex.Data.Format
             }
         }
         
-        public bool DataLoaded
+        public override bool DataLoaded
         {
             get
             {

@@ -8,7 +8,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using CyvaRex.Data.Format;
-using CyvaRex.Data.Analysis;
 
 namespace CyvaRex.Data.Format
 {
@@ -16,6 +15,7 @@ namespace CyvaRex.Data.Format
     /// Version 3 format. CheckFormat always returns false and ReadFile does nothing, so an instance
     /// holds only what is set in code.
     /// </summary>
+    [Serializable]
     public class Scratch3 : DataFile
     {
         string _Format;
@@ -48,11 +48,7 @@ namespace CyvaRex.Data.Format
             formatter.Serialize(stream, this);
             stream.Close();
         }
-        /// <summary>
-        /// This hides the base DataLoaded instead of overriding it, so when read through a DataFile
-        /// reference it reports false.
-        /// </summary>
-        public bool DataLoaded
+        public override bool DataLoaded
         {
             get { return _DataLoaded; }
         }

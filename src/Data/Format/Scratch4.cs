@@ -10,7 +10,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using CyvaRex.Data.Format;
-using CyvaRex.Data.Analysis;
 
 namespace CyvaRex.Data.Format
 {
@@ -124,10 +123,9 @@ namespace CyvaRex.Data.Format
                     Line = sr.ReadLine();
                     if (Line.Length > 9 && "Version:" == Line.Substring(0, 8).Trim().Trim(new char[] { ',' }))
                     {
-                        // T is int here because the default is the int -1, so a fractional version
-                        // text yields -1. Mhc and StartDataPoint below parse as int for the same
-                        // reason.
-                        _Version = TryParse(Line, 8, -1);
+                        // T follows the default: the version is a float, while Mhc and StartDataPoint
+                        // below parse as int.
+                        _Version = TryParse(Line, 8, -1f);
 
                         // Only versions above 6 carry a Test Type line. Older files are taken as
                         // rising-load marks.
@@ -338,7 +336,7 @@ namespace CyvaRex.Data.Format
 
         /// <summary>
         /// Builds a running 10-sample mean of depth, then returns how far that mean moves over 10
-        /// further samples. The result is 20 entries shorter than Data, and fewer than 11 samples
+        /// further samples. The result is 20 entries shorter than Data, and fewer than 10 samples
         /// throws.
         /// </summary>
         public List<double> ZDerivative()
@@ -346,12 +344,12 @@ namespace CyvaRex.Data.Format
             List<double> differential = new List<double>();
             double accumSum = 0.0;
 
-            // average of 1 - 10 time to average all the previous 10 data points
+            // average of 0 - 9 time to average all the previous 10 data points
             int i = 0;
             while (i < 10)
             {
-                i++;
                 accumSum += Data[i].Scaled.Depth / 10.0;
+                i++;
             }
 
             for (int j = 10; j < Data.Count; j++)
@@ -450,13 +448,13 @@ namespace CyvaRex.Data.Format
 
             // and normalize the z position to zero by averaging the twenty points up to the scratch start
             double zAccumulation = 0.0;
-            // The loop increments before reading, so it covers the 20 samples ending at
-            // StartDataPoint itself. StartDataPoint must therefore be at least 19.
+            // The loop covers the 20 samples before StartDataPoint, which must therefore be at
+            // least 20.
             i = Parameters.StartDataPoint - 20;
             while (i < Parameters.StartDataPoint)
             {
-                i++;
                 zAccumulation += Data[i].Scaled.Depth;
+                i++;
             }
             zAccumulation /= 20;
 
@@ -535,7 +533,8 @@ namespace CyvaRex.Data.Format
         /// <param name="Smoothing">Smoothing factor</param>
         public override List<SensorSet> Smooth(DataSmoothing SmoothingOperation, params double[] Smoothing)
         {
-            _PrimaryData = new List<SensorSet>(_Data.Count);
+            // The samples as first read are kept, so that each Smooth starts from them.
+            if (_PrimaryData == null) _PrimaryData = CopyData(_Data);
             // base.Smooth edits the samples in place and returns this same list through Data.
             _Data = base.Smooth(SmoothingOperation, Smoothing);
             return _Data;
@@ -544,6 +543,7 @@ namespace CyvaRex.Data.Format
         public override void RestoreData()
         {
             base.RestoreData();
+            if (_PrimaryData != null) _Data = CopyData(_PrimaryData);
         }
         public override List<string> Verify()
         {

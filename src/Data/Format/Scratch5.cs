@@ -112,7 +112,7 @@ namespace CyvaRex.Data.Format
         }
 
 
-        public bool DataLoaded { get => _DataLoaded; set => _DataLoaded = value; }
+        public override bool DataLoaded { get => _DataLoaded; set => _DataLoaded = value; }
 
         public override List<SensorSet> Data
         {
@@ -153,6 +153,7 @@ namespace CyvaRex.Data.Format
                         {
                             Parameters.StartDataPoint = (int)record.Raw.Virtual.Record;
                             _ScratchFound = true;
+                            break;
                         }
                     }
                     return _ScratchFound;

@@ -1,7 +1,10 @@
 using CyvaRex.Data.Sensors;
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace CyvaRex.Data.Format
 {
@@ -147,19 +150,46 @@ namespace CyvaRex.Data.Format
         /// <param name="fileName">Where to save the project.</param>
         public void Serialize(string fileName = null)
         {
-            bool newFile = !File.Exists(FileName + ".sp5");
+            if (fileName == null) fileName = Path.Combine(LastDiskPath, FileName);
+            LastDiskPath = Path.GetDirectoryName(fileName);
+            FileName = Path.GetFileName(fileName);
+
+            bool newFile = !File.Exists(fileName + ".sp5");
             if (newFile)
             {
-                System.Data.SQLite.SQLiteConnection.CreateFile(FileName + ".sp5");
+                System.Data.SQLite.SQLiteConnection.CreateFile(fileName + ".sp5");
             }
 
-            Database = new System.Data.SQLite.SQLiteConnection("Data Source=" + FileName + ".sp5;Version=3;");
+            Database = new System.Data.SQLite.SQLiteConnection("Data Source=" + fileName + ".sp5;Version=3;");
             Database.Open();
 
             if (newFile) CreateSchema();
 
             try
             {
+                using (SQLiteTransaction transaction = Database.BeginTransaction())
+                {
+                    // Saving over a file replaces its content, and its ids start again from 1.
+                    new SQLiteCommand("DELETE FROM mark_data; DELETE FROM marks; DELETE FROM samples; DELETE FROM testsystems; DELETE FROM project; DELETE FROM sqlite_sequence;", Database).ExecuteNonQuery();
+                    Scratch5Db.Insert(Database, "project", new Dictionary<string, object> { { "key", "version" }, { "value", Version } });
+
+                    Dictionary<string, long> systemIds = new Dictionary<string, long>();
+                    foreach (string system in (TestSystems ?? new List<string>()).Union(Samples.Keys))
+                    {
+                        systemIds[system] = Scratch5Db.Insert(Database, "testsystems", new Dictionary<string, object> { { "system_name", system } });
+                    }
+
+                    // A mark takes the id of its samples row.
+                    foreach (var system in Samples)
+                    {
+                        foreach (var sample in system.Value)
+                        {
+                            long sampleId = Scratch5Db.Insert(Database, "samples", new Dictionary<string, object> { { "testsystem_id", systemIds[system.Key] } });
+                            Scratch5Db.WriteMark(Database, sampleId, sample.Key, sample.Value);
+                        }
+                    }
+                    transaction.Commit();
+                }
             }
             catch (Exception)
             {
@@ -176,6 +206,32 @@ namespace CyvaRex.Data.Format
         public static Scratch5Project Deserialize(string fileName)
         {
             Scratch5Project project = new Scratch5Project();
+            project.LastDiskPath = Path.GetDirectoryName(fileName);
+            project.FileName = Path.GetFileNameWithoutExtension(fileName);
+            project.Database = Scratch5Db.Open(fileName);
+
+            SQLiteCommand command = new SQLiteCommand("SELECT value FROM project WHERE [key] = @key", project.Database);
+            command.Parameters.AddWithValue("@key", "version");
+            project.Version = Convert.ToSingle(command.ExecuteScalar(), CultureInfo.InvariantCulture);
+
+            project.TestSystems = new List<string>();
+            command = new SQLiteCommand("SELECT system_name FROM testsystems ORDER BY testsystem_id", project.Database);
+            using (SQLiteDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read()) project.TestSystems.Add(reader.GetString(0));
+            }
+
+            command = new SQLiteCommand("SELECT system_name, mark_name, mark_id FROM samples JOIN testsystems USING (testsystem_id) JOIN marks ON mark_id = sample_id ORDER BY sample_id", project.Database);
+            using (SQLiteDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    Scratch5Db file = new Scratch5Db(reader.GetInt32(2)) { Database = project.Database };
+                    file.Load();
+                    if (!project.Samples.ContainsKey(reader.GetString(0))) project.Samples[reader.GetString(0)] = new Dictionary<string, DataFile>();
+                    project.Samples[reader.GetString(0)][reader.GetString(1)] = file;
+                }
+            }
 
             return project;
         }

@@ -130,7 +130,16 @@ namespace CyvaRex.Data.Sensors
         /// <returns></returns>
         public double DeScaleValue(double ScaledValue)
         {
-            return 0;
+            // The inverse of ScaleValue, through the segment that holds the value; NaN when none
+            // does.
+            foreach (LineSegment segment in Segments)
+            {
+                if (Math.Min(segment.X1, segment.X2) <= ScaledValue && ScaledValue <= Math.Max(segment.X1, segment.X2))
+                {
+                    return DeNormalizeVoltage(segment.Y1 + segment.m * (ScaledValue - segment.X1));
+                }
+            }
+            return double.NaN;
         }
 
         /// <summary>
@@ -226,18 +235,18 @@ namespace CyvaRex.Data.Sensors
             //We're going to equate the two
             double DistanceMM = Distance / VDist;
             // With the default range, remaining values 0.1 and -0.1 at normalized voltages 0.75
-            // and 0.25 give Distance 5080, VDist 10 and DistanceMM 508. A zero reading at 0.5 then
-            // gives Offset -254. The two remaining voltages must differ, or the division yields
+            // and 0.25 give Distance 5080, VDist 10 and DistanceMM 508. A zero reading at 0 V then
+            // gives Offset 0. The two remaining voltages must differ, or the division yields
             // infinity or NaN.
-            double Offset = DistanceMM * -1 * ZeroPoint[1];
+            double Offset = DistanceMM * -1 * DeNormalizeVoltage(ZeroPoint[1]);
 
             // The measured non-zero readings are discarded. The rebuilt set is the zero reading
             // plus two readings a quarter of the range in from Low and from High, which is -5 V
             // and 5 V with the defaults.
             Readings.Clear();
 
-            double Point1 = Low + ((High - Low) / 4) * DistanceMM + Offset;
-            double Point2 = High - ((High - Low) / 4) * DistanceMM + Offset;
+            double Point1 = (Low + ((High - Low) / 4)) * DistanceMM + Offset;
+            double Point2 = (High - ((High - Low) / 4)) * DistanceMM + Offset;
             Readings.Add(ZeroPoint);
             AddReading(Low + ((High - Low) / 4), Point1);
             AddReading(High - ((High - Low) / 4), Point2);

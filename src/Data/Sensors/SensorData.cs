@@ -132,8 +132,8 @@ namespace CyvaRex.Data.Sensors
                     //To provide a running average, we subtract one sample from the non-tared buffer
                     //and add another to it.
 
-                    //Get the one to subtract
-                    AnalogSensorSet subtract = tareBuffer[currentTareBufferIndex % tareSize];
+                    //Get the one to subtract; a place not yet filled counts as zeros
+                    AnalogSensorSet subtract = tareBuffer[currentTareBufferIndex % tareSize] ?? new AnalogSensorSet();
 
                     //Overwrite it with the new one
                     tareBuffer[currentTareBufferIndex % tareSize] = s.Scaled;
@@ -182,9 +182,8 @@ namespace CyvaRex.Data.Sensors
         {
             lock (captured)
             {
-                // The comparison is strictly greater, so this turns true one sample after
-                // TareComplete fires.
-                return (tareRecordCount > tareSize) && isAcquiring;
+                // This turns true with the sample that fills the window, when TareComplete fires.
+                return (tareRecordCount >= tareSize) && isAcquiring;
             }
         }
 
@@ -194,6 +193,7 @@ namespace CyvaRex.Data.Sensors
             {
                 tareRecordCount = 0;
                 tare = new AnalogSensorSet();
+                tareBuffer = new AnalogSensorSet[tareBuffer.Length];
             }
         }
 
@@ -476,7 +476,7 @@ namespace CyvaRex.Data.Sensors
         {
             Type type = typeof(VirtualSensorSet);
 
-            return type.GetField(sensor.ToString()).GetType();
+            return type.GetField(sensor.ToString()).FieldType;
         }
 
         public VirtualSensorSet Copy()

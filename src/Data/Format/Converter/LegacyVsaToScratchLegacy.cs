@@ -18,7 +18,7 @@ namespace CyvaRex.Data.Format.Converter
 
                 for (int i = 0; i < scratch.scratchData.data.ZLoad.Count(); i++)
                 {
-                    SensorSet sensorSet = new SensorSet();
+                    SensorSet sensorSet = new SensorSet { Raw = new RawSensors() };
 
                     // Make sure its all valid
                     sensorSet.Raw.Analog = new AnalogSensorSet();
