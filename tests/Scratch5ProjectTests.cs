@@ -71,7 +71,10 @@ namespace CyvaRex.Data.Tests
             SavedProject(out string path);
             Scratch5Project opened = Scratch5Project.Deserialize(path);
             opened.Serialize();
+            opened.Version = 2.5f;
             opened.Serialize();
+
+            Assert.Equal(2.5f, Scratch5Project.Deserialize(path).Version);
 
             Assert.Equal(2, Count(path, "marks"));
             Assert.Equal(2, Count(path, "samples"));
