@@ -54,6 +54,18 @@ namespace CyvaRex.Data.Tests
         }
 
         [Fact]
+        public void ReadFileTakesAConstantLoadMarkWithNoScratchStart()
+        {
+            Scratch4 file = TestFiles.ReadScratch4(TestFiles.WriteScratch4("Constant Load Mark"));
+
+            Assert.True(file.DataLoaded, file.ReadError);
+            Assert.Equal(TestType.ConstantLoadMark, file.Parameters.Type);
+            Assert.False(file.ScratchFound);
+            Assert.Equal(0, file.Parameters.StartDataPoint);
+            Assert.Equal(Enumerable.Range(0, 300).Select(TestFiles.Depth), file.Data.Select(s => s.Scaled.Depth));
+        }
+
+        [Fact]
         public void CheckFormatKnowsTheTextFormat()
         {
             string other = Path.Combine(TestFiles.NewFolder(), "other.txt");

@@ -410,8 +410,9 @@ namespace CyvaRex.Data.Format
         }
         public override void FixDepthData()
         {
-            // Depth is left as read for versions above 10000.
-            if (Version > 10000) return;
+            // Depth is left as read for versions above 10000, and when no scratch start was
+            // found to align to.
+            if (Version > 10000 || !_ScratchFound) return;
 
             // Derive z
             List<double> zDerivative = ZDerivative();
