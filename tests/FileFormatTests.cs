@@ -50,6 +50,7 @@ namespace CyvaRex.Data.Tests
         {
             TestProject project = new TestProject();
             project.Samples["System A"] = new System.Collections.Generic.Dictionary<string, DataFile> { { "Mark 1", TestFiles.ReadScratch4() } };
+            project.Samples["System A"]["Mark 1"].RawScannedRegion = new System.Drawing.Bitmap(4, 2);
             string path = Path.Combine(TestFiles.NewFolder(), "project.tp");
             project.Serialize(path);
 
@@ -59,6 +60,14 @@ namespace CyvaRex.Data.Tests
             DataFile mark = read.Samples["System A"]["Mark 1"];
             Assert.True(mark.DataLoaded);
             Assert.Equal(TestFiles.ZLoad(160), mark.Data[160].Scaled.NormalLoad);
+            Assert.Equal(4, mark.RawScannedRegion.Width);
+
+            // A file that holds a type no project has is refused before that type is built.
+            using (FileStream stream = File.Create(path))
+            {
+                new BinaryFormatter().Serialize(stream, new System.Text.StringBuilder("text"));
+            }
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => TestProject.Deserialize(path));
         }
 
         [Fact]

@@ -53,6 +53,27 @@ namespace CyvaRex.Data.Tests
         }
 
         [Fact]
+        public void CalculateScratchStartKeepsTheRangeInsideTheData()
+        {
+            // 40 samples a mark of 4 mm, whose threshold is 1 mm.
+            Func<Func<int, double>, ScratchLegacy> mark = position => new ScratchLegacy()
+            {
+                Parameters = new TestParameters() { CaptureRateHz = 10, VelocityMmPerS = 1, Mark = new MarkGeometry() { LengthMm = 4 } },
+                Data = Enumerable.Range(0, 100).Select(i => new SensorSet() { Scaled = new AnalogSensorSet() { LateralPosition = position(i) }, Raw = new RawSensors() { Virtual = new VirtualSensorSet() } }).ToList()
+            };
+
+            // Visible from sample 5, the range starts at the first sample.
+            ScratchLegacy early = mark(i => i * 0.2);
+            Assert.Equal(0, early.CalculateScratchStart());
+            Assert.True(early.ScratchFound);
+            Assert.Equal(40, early.Data.Count(s => s.Raw.Virtual.IsTesting));
+
+            ScratchLegacy never = mark(i => 0.5);
+            Assert.Equal(0, never.CalculateScratchStart());
+            Assert.False(never.ScratchFound);
+        }
+
+        [Fact]
         public void FixZPositionCentresTheDepthCurveOnTheStart()
         {
             // 40 samples a mark; the depth is flat at 3 up to sample 60 and then rises 1 a sample.
@@ -72,6 +93,13 @@ namespace CyvaRex.Data.Tests
                 double expected = ((i < 78) ? depth(i + 22) : 0) - 3.05;
                 Assert.Equal((i >= 40 && i < 80) ? -expected : expected, file.Data[i].Scaled.Depth, 9);
             }
+
+            // A start 5 samples in zeroes the depth on those 5: the flat run ends at sample 14,
+            // so depth moves 29 samples earlier.
+            file.Data.ForEach(s => s.Scaled.Depth = depth(file.Data.IndexOf(s)));
+            file.FixZPosition(5);
+            Assert.Equal(0, file.Data[0].Scaled.Depth, 9);
+            Assert.Equal(-(depth(69) - 3), file.Data[40].Scaled.Depth, 9);
         }
     }
 }

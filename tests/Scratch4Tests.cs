@@ -65,6 +65,34 @@ namespace CyvaRex.Data.Tests
             Assert.Equal(Enumerable.Range(0, 300).Select(TestFiles.Depth), file.Data.Select(s => s.Scaled.Depth));
         }
 
+        /// <summary>
+        /// A Scratch4 file whose 16 header lines and 300 sample lines pass through Change.
+        /// </summary>
+        static Scratch4 ReadChanged(Func<IEnumerable<string>, IEnumerable<string>> Change)
+        {
+            string path = TestFiles.WriteScratch4();
+            File.WriteAllLines(path, Change(File.ReadAllLines(path)).ToArray());
+            return TestFiles.ReadScratch4(path);
+        }
+
+        [Fact]
+        public void ReadFileKeepsTheTestRangeInsideTheData()
+        {
+            // Without the first 89 samples the stylus moves from sample 0 and passes the
+            // threshold at sample 11, so the range starts at 0 with no samples before it.
+            Scratch4 early = ReadChanged(lines => lines.Where((line, n) => n < 16 || n >= 105));
+            Assert.True(early.DataLoaded, early.ReadError);
+            Assert.True(early.ScratchFound);
+            Assert.Equal(0, early.Parameters.StartDataPoint);
+            Assert.Equal(-TestFiles.Depth(108), early.Data[0].Scaled.Depth);
+
+            // A 1.5 s lead-in would move the range to samples 225 to 324 of 300.
+            Scratch4 leadIn = ReadChanged(lines => lines.Select(line => line.Replace("Lead In (ms): 0", "Lead In (ms): 1500")));
+            Assert.True(leadIn.DataLoaded, leadIn.ReadError);
+            Assert.False(leadIn.ScratchFound);
+            Assert.Equal(0, leadIn.Parameters.StartDataPoint);
+        }
+
         [Fact]
         public void CheckFormatKnowsTheTextFormat()
         {
@@ -156,6 +184,11 @@ namespace CyvaRex.Data.Tests
             Assert.All(rows, row => Assert.Equal(rows[0].Length, row.Length));
             Assert.Equal(file.Data[3].Raw.Virtual.PortName, rows[4][Array.IndexOf(rows[0], "Virtual_PortName")]);
             Assert.Equal(file.Data[150].Scaled.NormalLoad.ToString(), rows[151][Array.IndexOf(rows[0], "Scaled_NormalLoad")]);
+
+            // Samples with no raw analog set leave out those columns.
+            file.Data.ForEach(s => s.Raw.Analog = null);
+            file.DumpCsv(path);
+            Assert.DoesNotContain("Raw_", File.ReadLines(path).First());
         }
     }
 }

@@ -63,6 +63,7 @@ namespace CyvaRex.Data.Tests
             Assert.Equal(original.Data.Select(s => s.Raw.Virtual.Record), mark.Data.Select(s => s.Raw.Virtual.Record));
             Assert.Equal(2, mark.Data[5].Raw.Virtual.Application.Value.Single().Value);
             Assert.True(mark.ScratchFound);
+            Assert.Equal(75, mark.Parameters.StartDataPoint);
         }
 
         [Fact]
@@ -80,6 +81,12 @@ namespace CyvaRex.Data.Tests
             Assert.Equal(2, Count(path, "samples"));
             Assert.Equal(2 * 301, Count(path, "mark_data"));
             Assert.Equal(300, Scratch5Project.Deserialize(path).Samples["Paint B"]["Mark 2"].Data.Count);
+
+            // A mark with no parameters can't be written, so this save fails and the file keeps its
+            // rows.
+            opened.Samples["Paint B"]["Mark 3"] = new Scratch3();
+            Assert.Throws<System.NullReferenceException>(() => opened.Serialize());
+            Assert.Equal(2, Count(path, "marks"));
         }
 
         [Fact]

@@ -58,6 +58,7 @@ namespace CyvaRex.Data.Tests
             threePoints.AddReading(-10, 0);
             threePoints.AddReading(0, 10);
             threePoints.Process();
+            threePoints.MachineSerialNumber = "SN 1042";
             Assert.Equal(5, threePoints.ScaleValue(-5), 9);
             Assert.Equal(20, threePoints.ScaleValue(5), 9);
             Assert.Equal(5, threePoints.DeScaleValue(20), 9);
@@ -70,6 +71,7 @@ namespace CyvaRex.Data.Tests
                 read = (Scale)new BinaryFormatter().Deserialize(stream);
             }
             Assert.Equal(3, read.Readings.Count);
+            Assert.Equal("SN 1042", read.MachineSerialNumber);
             Assert.Equal(20, read.ScaleValue(5), 9);
         }
 

@@ -18,7 +18,7 @@ namespace CyvaRex.Data.Format
     [Serializable]
     public class Scratch3 : DataFile
     {
-        string _Format;
+        string _Format = "Scratch3";
         bool _DataLoaded = false;
 
         List<SensorSet> _Data = new List<SensorSet>();
@@ -44,9 +44,10 @@ namespace CyvaRex.Data.Format
             // Any extension given is replaced with .sdf.
             FileName = Path.ChangeExtension(FileName, "sdf");
             IFormatter formatter = new BinaryFormatter();
-            Stream stream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            formatter.Serialize(stream, this);
-            stream.Close();
+            using (Stream stream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                formatter.Serialize(stream, this);
+            }
         }
         public override bool DataLoaded
         {

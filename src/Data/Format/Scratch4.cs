@@ -421,7 +421,7 @@ namespace CyvaRex.Data.Format
             int i;
             // loop through the z difference set in reverse order until the first instance of zero (beginning of the settling scratch)
             for (i = Parameters.StartDataPoint + Parameters.DataPoints / 5;
-                i > Parameters.StartDataPoint - Parameters.DataPoints / 5; i--)
+                i > Math.Max(-1, Parameters.StartDataPoint - Parameters.DataPoints / 5); i--)
             {
                 consecutiveMatches = zDerivative[i] == 0.0 ? consecutiveMatches + 1 : 0;
                 // The run needed is the smaller of DataPoints / 40 and 25: 2000 points need 25,
@@ -437,7 +437,7 @@ namespace CyvaRex.Data.Format
 
             // Scanning backwards leaves i at the start of the flat run, so i + run is just past
             // its end. The sample 20 places after that is moved onto StartDataPoint. If no run is
-            // found, i is the lower search bound.
+            // found, i is the lower search bound, which is never below -1.
             int shiftValue = i + consecutiveMatches + 20;
             int listShift = Parameters.StartDataPoint - shiftValue;
 
@@ -449,15 +449,15 @@ namespace CyvaRex.Data.Format
 
             // and normalize the z position to zero by averaging the twenty points up to the scratch start
             double zAccumulation = 0.0;
-            // The loop covers the 20 samples before StartDataPoint, which must therefore be at
-            // least 20.
-            i = Parameters.StartDataPoint - 20;
+            // The loop covers the 20 samples before StartDataPoint, or as many as there are; with
+            // none, the baseline is 0.
+            i = Math.Max(0, Parameters.StartDataPoint - 20);
             while (i < Parameters.StartDataPoint)
             {
                 zAccumulation += Data[i].Scaled.Depth;
                 i++;
             }
-            zAccumulation /= 20;
+            zAccumulation /= Math.Max(1, Math.Min(20, Parameters.StartDataPoint));
 
             // Depth becomes the negated offset from that baseline, so the baseline reads 0.
             for (int k = 0; k < Data.Count; k++) Data[k].Scaled.Depth = -(Data[k].Scaled.Depth - zAccumulation);
@@ -510,6 +510,12 @@ namespace CyvaRex.Data.Format
                     o = (int)((Parameters.LeadInMm / 1000.0) * Parameters.CaptureRateHz);
                     r = (int)((Parameters.LeadInMm / 1000.0) * Parameters.VelocityMmPerS);
                     Parameters.StartDataPoint += o;
+                    // A lead-in that moves the range past the last sample leaves no scratch found.
+                    if (Parameters.StartDataPoint + Parameters.DataPoints > Data.Count)
+                    {
+                        _ScratchFound = false;
+                        Parameters.StartDataPoint = 0;
+                    }
                 }
             }
             else

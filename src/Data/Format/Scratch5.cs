@@ -74,7 +74,7 @@ namespace CyvaRex.Data.Format
                 CaptureRateHz = loaded.Parameters.CaptureRateHz,
                 Comments = loaded.Parameters.Comments,
                 Date = loaded.Parameters.Date,
-                Mark = new MarkGeometry(),
+                Mark = loaded.Parameters.Mark,
                 EndLoadN = loaded.Parameters.EndLoadN,
                 LeadInMm = loaded.Parameters.LeadInMm,
                 Mhc = loaded.Parameters.Mhc,

@@ -193,7 +193,9 @@ namespace CyvaRex.Data.Format
             }
             catch (Exception)
             {
+                // The transaction is rolled back, so the file keeps what it held before.
                 Database.Close();
+                throw;
             }
         }
 

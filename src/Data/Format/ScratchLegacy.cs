@@ -147,7 +147,7 @@ namespace CyvaRex.Data.Format
             List<double> currentCurve = ZDerivative();
             int zeroCount = 0;
             int step;
-            for (step = ScratchStart + (Parameters.DataPoints / 5); step > (ScratchStart - Parameters.DataPoints/5); step -= 1)
+            for (step = ScratchStart + (Parameters.DataPoints / 5); step > Math.Max(-1, ScratchStart - Parameters.DataPoints/5); step -= 1)
             {
                 // If the slope is 0
                 if (currentCurve[step] == 0)
@@ -177,14 +177,14 @@ namespace CyvaRex.Data.Format
             zPos = ShiftList(zPos, dataPointMove);
             // Set all of the positions back
             for (int i = 0; i < Data.Count(); i += 1) Data[i].Scaled.Depth = zPos[i];
-            // Zero out the left side
+            // Zero out the left side, from the 20 samples before the start or as many as there are
             double average = 0;
 
-            for (int i = ScratchStart - 20; i < ScratchStart; i += 1)
+            for (int i = Math.Max(0, ScratchStart - 20); i < ScratchStart; i += 1)
             {
                 average += Data[i].Scaled.Depth;
             }
-            average /= 20;
+            average /= Math.Max(1, Math.Min(20, ScratchStart));
             // Move it back to the zero position
             for (int i =0; i < Data.Count(); i+=1) Data[i].Scaled.Depth = (Data[i].Scaled.Depth - average);
             // Flip it so that its a positive peak
@@ -202,7 +202,8 @@ namespace CyvaRex.Data.Format
         {
             int firstVisibility;
             double threshold = (int) (Parameters.Mark.LengthMm / 4);
-            firstVisibility = 0;
+            // -1 until a sample reaches the threshold; if none does, no scratch is found
+            firstVisibility = -1;
             for(int i = 0; i < Data.Count; i += 1)
             {
                 if(System.Math.Abs(Data[i].Scaled.LateralPosition) >= threshold)
@@ -211,7 +212,7 @@ namespace CyvaRex.Data.Format
                     break;
                 }
             }
-            if (firstVisibility + Parameters.DataPoints > Data.Count)
+            if (firstVisibility < 0 || firstVisibility + Parameters.DataPoints > Data.Count)
             {
                 _ScratchFound = false;
                 Parameters.StartDataPoint = 0;
@@ -219,7 +220,7 @@ namespace CyvaRex.Data.Format
             else
             {
                 _ScratchFound = true;
-                Parameters.StartDataPoint = firstVisibility - Parameters.DataPoints/4;
+                Parameters.StartDataPoint = Math.Max(0, firstVisibility - Parameters.DataPoints/4);
                 int shift = 0;
                 int lateralShift = 0;
                 if(Parameters.LeadInMm > 0)
@@ -227,6 +228,12 @@ namespace CyvaRex.Data.Format
                     shift = (int) ((Parameters.LeadInMm / 1000) * Parameters.CaptureRateHz);
                     lateralShift = (int)((Parameters.LeadInMm / 1000) * Parameters.VelocityMmPerS);
                     Parameters.StartDataPoint = Parameters.StartDataPoint + shift;
+                    // A lead-in that moves the range past the last sample leaves no scratch found
+                    if (Parameters.StartDataPoint + Parameters.DataPoints > Data.Count)
+                    {
+                        _ScratchFound = false;
+                        Parameters.StartDataPoint = 0;
+                    }
                 }
             }
             // Set it so that its only visible in the points we care about

@@ -69,7 +69,8 @@ namespace CyvaRex.Data.Format
             try
             {
                 // Deserialize from binary.
-                IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                // Only the types that a project holds are built from the file.
+                IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = new ProjectBinder() };
                 TestProject result = (TestProject)formatter.Deserialize(stream);
                 result.LastDiskPath = Path.GetDirectoryName(fileName);
                 result.FileName = Path.GetFileName(fileName);
@@ -83,6 +84,36 @@ namespace CyvaRex.Data.Format
             finally
             {
                 stream.Close();
+            }
+        }
+
+        /// <summary>
+        /// Binds the types of a project's object graph: this library's own types, enums, strings,
+        /// numbers, dates and bitmaps, the generic lists, dictionaries and equality comparers of
+        /// those, and arrays of them. Any other type named in the file throws
+        /// SerializationException.
+        /// </summary>
+        sealed class ProjectBinder : SerializationBinder
+        {
+            static readonly Type[] Collections = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(Nullable<>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !Allowed(type)) throw new SerializationException("A project file may not hold the type " + typeName + ".");
+                return type;
+            }
+
+            static bool Allowed(Type type)
+            {
+                if (type.IsArray) return Allowed(type.GetElementType());
+                if (type.IsGenericType)
+                {
+                    return type.GetGenericArguments().All(Allowed) && (Collections.Contains(type.GetGenericTypeDefinition())
+                        || typeof(System.Collections.IEqualityComparer).IsAssignableFrom(type));
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(DateTime)
+                    || type == typeof(System.Drawing.Bitmap) || type.Assembly == typeof(TestProject).Assembly;
             }
         }
     }

@@ -26,13 +26,18 @@ namespace CyvaRex.Data.Sensors
         public Scale(SerializationInfo info, StreamingContext ctxt)
         {
             // These keys must match those written in GetObjectData, or previously serialized
-            // scales become unreadable.
+            // scales become unreadable. Scales written before MachineSerialNumber was kept lack
+            // that key and read it as null.
             this.Low = (Double)info.GetValue("Low", typeof(Double));
             this.High = (Double)info.GetValue("High", typeof(Double));
             this.Scaled = (Boolean)info.GetValue("Scaled", typeof(Boolean));
             this.Readings = (List<double[]>)info.GetValue("Readings", typeof(List<double[]>));
             this.Sensor = (AnalogSensors)info.GetValue("Sensor", typeof(AnalogSensors));
             this.Segments = (List<LineSegment>)info.GetValue("Segments", typeof(List<LineSegment>));
+            foreach (SerializationEntry entry in info)
+            {
+                if (entry.Name == "MachineSerialNumber") this.MachineSerialNumber = (string)entry.Value;
+            }
         }
 
         public Scale Copy()
@@ -47,6 +52,7 @@ namespace CyvaRex.Data.Sensors
             scale.Segments.AddRange(Segments);
             scale.Sensor = Sensor;
             scale.Scaled = Scaled;
+            scale.MachineSerialNumber = MachineSerialNumber;
 
             return scale;
         }
@@ -59,6 +65,7 @@ namespace CyvaRex.Data.Sensors
             info.AddValue("Readings", (List<double[]>)this.Readings);
             info.AddValue("Segments", (List<LineSegment>)this.Segments);
             info.AddValue("Sensor", (AnalogSensors)this.Sensor);
+            info.AddValue("MachineSerialNumber", this.MachineSerialNumber);
         }
 
         public Scale() { }
