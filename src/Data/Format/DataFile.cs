@@ -289,7 +289,6 @@ namespace CyvaRex.Data.Format
                 Writer.WriteLine(String.Join(",", ListOfLines));
                 foreach (SensorSet Set in Data)
                 {
-                    string TempString = Set.Raw.Analog != null ? String.Join(",", Set.Raw.Analog.GetValues()) : null;
                     ListOfLines.Clear();
                     ListOfLines.Add(Data[0].Raw.Analog != null ? CsvJoin(Set.Raw.Analog.GetValues()) : null);
                     ListOfLines.Add(Data[0].Raw.Virtual != null ? CsvJoin(Set.Raw.Virtual.GetValues()) : null);

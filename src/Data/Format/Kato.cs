@@ -15,7 +15,7 @@ namespace CyvaRex.Data.Format
         /// </summary>
         private bool _DataLoaded = false;
         private string _Format = "Kato";
-        private float _Version = (float)3.1;
+        private float _Version = 3.1f;
         private SensorSet _Tare = new SensorSet();
         #endregion
 

@@ -140,7 +140,6 @@ namespace CyvaRex.Data.Format
                         }
 
                         Parameters.StartLoadN = (FindLineStartingWith(ref sr, "Start Load:", out Line, out OtherLines)) ? TryParse(Line, "Start Load:".Length, (double)-1) : -1;
-                        Parameters.Comments = Parameters.Comments;
                         Parameters.EndLoadN = (FindLineStartingWith(ref sr, "End Load:", out Line, out OtherLines)) ? TryParse(Line, "End Load:".Length, (double)-1) : -1;
 
                         Parameters.Mhc = (FindLineStartingWith(ref sr, "MHC:", out Line, out OtherLines)) ? TryParse(Line, "MHC:".Length, -1) : -1;
@@ -181,10 +180,8 @@ namespace CyvaRex.Data.Format
                     else FindLineStartingWith(ref sr, "Time (s),X Load (N),Z Load (N),X Pos. (mm),Z Pos. (um),NC Z Pos. (um), Z Pos Idx, NC Z Pos Idx", out Line, out OtherLines);
 
 
-                    double MinTime = Parameters.Mark.LengthMm / Parameters.VelocityMmPerS;
-
                     // Get sample duration in 100 ns ticks
-                    long TimeConverge = (long)(1.0e+7 * (1.0 / (double)Parameters.CaptureRateHz));
+                    long TimeConverge = (long)(1.0e+7 * (1.0 / Parameters.CaptureRateHz));
                     int record = 0;
                     long time = 0;
                     double maxlength = 0;
@@ -219,7 +216,7 @@ namespace CyvaRex.Data.Format
                                         Record = record,
                                         TestTime = time,
                                         Contrast = (Sample.Length > 5) ? TryParse<double>(Sample[5], 0, -1) : 0,
-                                        SCoF = TryParse<double>(Sample[1], 0, (double)0) / TryParse<double>(Sample[2], 0, (double)0),
+                                        SCoF = TryParse<double>(Sample[1], 0, 0) / TryParse<double>(Sample[2], 0, 0),
                                         LateralPositionMm = 0
                                     },
                                     Analog = new AnalogSensorSet(),
@@ -261,7 +258,7 @@ namespace CyvaRex.Data.Format
                     {
                         // Distance from the scratch start, negative before it. Example: 500
                         // samples past the start at 1000 Hz and 2 mm/s gives 1 mm.
-                        Data[i].Raw.Virtual.LateralPositionMm = (double)(i - Parameters.StartDataPoint) / Parameters.CaptureRateHz * Parameters.VelocityMmPerS;
+                        Data[i].Raw.Virtual.LateralPositionMm = (i - Parameters.StartDataPoint) / Parameters.CaptureRateHz * Parameters.VelocityMmPerS;
                     }
 
                     _DataLoaded = true;
@@ -303,7 +300,7 @@ namespace CyvaRex.Data.Format
                 scofTotal += Data[i].Raw.Virtual.SCoF;
             }
 
-            scofMean = (double)(scofTotal / (double)(pointCount));
+            scofMean = scofTotal / pointCount;
             return scofMean;
         }
         /// <summary>
@@ -315,7 +312,6 @@ namespace CyvaRex.Data.Format
         {
             if (scofStdDev > 0) return scofStdDev;
 
-            double val1 = 0.0, val2 = 0.0;
             // we will take the mean and std dev after skipping the first 3/10th's of the data
             int pointsToSkip = Parameters.DataPoints / 5 + Parameters.DataPoints / 10;
             double tempScofTotal = 0.0;
@@ -330,7 +326,7 @@ namespace CyvaRex.Data.Format
                 pointCount++;
             }
 
-            scofStdDev = Math.Sqrt((double)(tempScofTotal / (double)(pointCount - 1)));
+            scofStdDev = Math.Sqrt(tempScofTotal / (pointCount - 1));
             return scofStdDev;
         }
 
@@ -502,13 +498,11 @@ namespace CyvaRex.Data.Format
                 _ScratchFound = true;
                 Parameters.StartDataPoint = Math.Max(0, scratchStart - Parameters.DataPoints / 4);
                 int o = 0;
-                int r = 0;
                 if (Parameters.LeadInMm > 0)
                 {
                     // Converts the lead-in from milliseconds to samples: 500 ms at 1000 Hz moves
                     // the start 500 samples later.
                     o = (int)((Parameters.LeadInMm / 1000.0) * Parameters.CaptureRateHz);
-                    r = (int)((Parameters.LeadInMm / 1000.0) * Parameters.VelocityMmPerS);
                     Parameters.StartDataPoint += o;
                     // A lead-in that moves the range past the last sample leaves no scratch found.
                     if (Parameters.StartDataPoint + Parameters.DataPoints > Data.Count)

@@ -222,11 +222,9 @@ namespace CyvaRex.Data.Format
                 _ScratchFound = true;
                 Parameters.StartDataPoint = Math.Max(0, firstVisibility - Parameters.DataPoints/4);
                 int shift = 0;
-                int lateralShift = 0;
                 if(Parameters.LeadInMm > 0)
                 {
                     shift = (int) ((Parameters.LeadInMm / 1000) * Parameters.CaptureRateHz);
-                    lateralShift = (int)((Parameters.LeadInMm / 1000) * Parameters.VelocityMmPerS);
                     Parameters.StartDataPoint = Parameters.StartDataPoint + shift;
                     // A lead-in that moves the range past the last sample leaves no scratch found
                     if (Parameters.StartDataPoint + Parameters.DataPoints > Data.Count)

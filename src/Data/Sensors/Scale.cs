@@ -59,12 +59,12 @@ namespace CyvaRex.Data.Sensors
 
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
-            info.AddValue("Low", (Double)this.Low);
-            info.AddValue("High", (Double)this.High);
+            info.AddValue("Low", this.Low);
+            info.AddValue("High", this.High);
             info.AddValue("Scaled", this.Scaled);
-            info.AddValue("Readings", (List<double[]>)this.Readings);
-            info.AddValue("Segments", (List<LineSegment>)this.Segments);
-            info.AddValue("Sensor", (AnalogSensors)this.Sensor);
+            info.AddValue("Readings", this.Readings);
+            info.AddValue("Segments", this.Segments);
+            info.AddValue("Sensor", this.Sensor);
             info.AddValue("MachineSerialNumber", this.MachineSerialNumber);
         }
 

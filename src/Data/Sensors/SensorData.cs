@@ -466,7 +466,7 @@ namespace CyvaRex.Data.Sensors
             // become empty strings.
             foreach (VirtualSensors enu in Enum.GetValues(typeof(VirtualSensors)))
             {
-                ret.Add((this[enu] == null) ? "" : ((object)this[enu]).ToString());
+                ret.Add((this[enu] == null) ? "" : this[enu].ToString());
             }
 
             return ret.ToArray();
