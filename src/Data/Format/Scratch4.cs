@@ -181,7 +181,7 @@ namespace CyvaRex.Data.Format
 
 
                     // Get sample duration in 100 ns ticks
-                    long TimeConverge = (long)(1.0e+7 * (1.0 / Parameters.CaptureRateHz));
+                    long SampleTicks = (long)(1.0e+7 * (1.0 / Parameters.CaptureRateHz));
                     int record = 0;
                     long time = 0;
                     double maxlength = 0;
@@ -235,7 +235,7 @@ namespace CyvaRex.Data.Format
                                 if (Math.Abs(l) > maxlength) maxlength = Math.Abs(l);
                             }
                         }
-                        time += TimeConverge;
+                        time += SampleTicks;
                         record++;
 
                     }
@@ -497,13 +497,13 @@ namespace CyvaRex.Data.Format
             {
                 _ScratchFound = true;
                 Parameters.StartDataPoint = Math.Max(0, scratchStart - Parameters.DataPoints / 4);
-                int o = 0;
+                int shift = 0;
                 if (Parameters.LeadInMm > 0)
                 {
                     // Converts the lead-in from milliseconds to samples: 500 ms at 1000 Hz moves
                     // the start 500 samples later.
-                    o = (int)((Parameters.LeadInMm / 1000.0) * Parameters.CaptureRateHz);
-                    Parameters.StartDataPoint += o;
+                    shift = (int)((Parameters.LeadInMm / 1000.0) * Parameters.CaptureRateHz);
+                    Parameters.StartDataPoint += shift;
                     // A lead-in that moves the range past the last sample leaves no scratch found.
                     if (Parameters.StartDataPoint + Parameters.DataPoints > Data.Count)
                     {
@@ -558,7 +558,7 @@ namespace CyvaRex.Data.Format
         /// </summary>
         public bool FindLineStartingWith(ref StreamReader sr, string StartsWith, out string Line, out string OtherLines)
         {
-            bool True = true;
+            bool Searching = true;
             Line = "";
             OtherLines = "";
             do
@@ -568,14 +568,14 @@ namespace CyvaRex.Data.Format
                 Line = sr.ReadLine();
                 if (Line.Length >= StartsWith.Length && StartsWith == Line.Substring(0, StartsWith.Length).Trim())
                 {
-                    True = false;
+                    Searching = false;
                 }
                 else
                 {
                     OtherLines += Line;
                 }
             }
-            while (True);
+            while (Searching);
             return true;
         }
 

@@ -55,7 +55,7 @@ namespace CyvaRex.Data.Format.Converter
                 virginScratch.ScratchFound = true; // We trust their detection
                 virginScratch.Parameters.VelocityMmPerS = scratch.scratchData.velocity;
                 virginScratch.Parameters.Stylus = new Styli { Dimensions = new Dictionary<string, double> { { "radius", scratch.scratchData.tipWidth } } };
-                virginScratch.Parameters.Mark = new MarkGeometry { LengthMm = scratch.scratchData.lengthmm, NominalWidth = scratch.scratchData.tipWidth, SourceImageDpmm = 11.8110236 };
+                virginScratch.Parameters.Mark = new MarkGeometry { LengthMm = scratch.scratchData.lengthmm, NominalWidth = scratch.scratchData.tipWidth, SourceImageDpmm = DataFile.DpiMm300 };
                 virginScratch.Tare = new SensorSet { Scaled = new AnalogSensorSet(), Raw = new RawSensors(), Tared = new AnalogSensorSet() };
                 
                 virginScratch.Parameters.StartDataPoint = (int) virginScratch.CalculateScratchStart();
